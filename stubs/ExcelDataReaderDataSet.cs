@@ -14,7 +14,7 @@ namespace ExcelDataReader {
                         table.Columns.Add("Column" + table.Columns.Count, typeof(object));
                     }
                     object[] values = new object[reader.FieldCount];
-                    reader.GetValues(values);
+                    for (int i = 0; i < values.Length; i++) values[i] = reader.GetValue(i);
                     table.Rows.Add(values);
                 }
                 ds.Tables.Add(table);

@@ -58,12 +58,9 @@ namespace DradeVia {
             return GetMatches(s, pat, ref success, ignoreCase, ignorePatternWhiteSpace, multiLine, false);
         }
 
-        /// <summary>
-        /// success is only ever set to true here, so a caller that passes in true gets true back
-        /// even when nothing matched.
-        /// </summary>
         public object[,] GetMatchesAndGroups(string s, string pat, ref bool success, bool ignoreCase, bool ignorePatternWhiteSpace, bool multiLine, bool singleLine, string delimiter = "\f") {
             object[,] oa = null;
+            success = false;
             RegexOptions ro = (ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None)
                 | (ignorePatternWhiteSpace ? RegexOptions.IgnorePatternWhitespace : RegexOptions.None)
                 | (multiLine ? RegexOptions.Multiline : RegexOptions.None)
@@ -124,7 +121,8 @@ namespace DradeVia {
                 string[] arr = regex.GetGroupNames();
                 int count = 0;
                 if (matchCollection.Count > 0) {
-                    oa = new object[3, matchCollection.Count];
+                    // One match can report several FV groups, so there is room for each group.
+                    oa = new object[3, matchCollection.Count * arr.Length];
                     for (int i = 0; i < matchCollection.Count; i++) {
                         Match m = matchCollection[i];
                         int groupId;
@@ -147,10 +145,7 @@ namespace DradeVia {
                             }
                         }
                     }
-                    // One match can add several groups, so count can also be larger than the match
-                    // count, which would overflow oa; the resulting exception is turned into an
-                    // empty result.
-                    if (count > 0 && count < matchCollection.Count) {
+                    if (count > 0 && count < oa.GetLength(1)) {
                         oa = Compress(oa, count);
                     }
 
