@@ -36,7 +36,12 @@ namespace HtmlCom
 			recentText = new RecentText(10, 40, text);
 			recentLinks = new RecentText(10, 25, "");
 
+			popUp = new TimedPopUp();
 			popUp.tb.BackColor = Color.AliceBlue;
+			browser = new Browser();
+			startAnchor = "[";
+			endAnchor = "]";
+			linkList = new List<string>();
 
 			///////////////
 			//RE Definitions
@@ -98,6 +103,44 @@ namespace HtmlCom
 
 			rxEmpBal = new Regex(GetBalancedTag(pEMPHASISTAGS),
 				RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
+
+			RegexOptions IS = RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled;
+			RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.Compiled;
+			rxComment = new Regex("<!--.*?-->", RegexOptions.Singleline | RegexOptions.Compiled);
+			rxScript = new Regex(@"<script\b[^>]*>.*?</script\s*>", IS);
+			rxTitle = new Regex(@"<title\b[^>]*>(?<TITLE>.*?)</title\s*>", IS);
+			rxHead = new Regex(@"<head\b[^>]*>.*?</head\s*>", IS);
+			rxBase = new Regex(@"<base\s[^>]*>", I);
+			rxBody = new Regex(@"<body\b[^>]*>(?<BODY>.*?)(?:</body\s*>|\z)", IS);
+			rxLink = new Regex(@"<link\s[^>]*>", I);
+			rxMeta = new Regex(@"<meta\s[^>]*>", I);
+			rxPre = new Regex(@"<pre\b[^>]*>(?<TEXT>.*?)</pre\s*>", IS);
+			rxHx = new Regex(@"<h(?<LEVEL>[1-6])\b[^>]*>(?<TEXT>.*?)</h\k<LEVEL>\s*>", IS);
+			rxBR = new Regex(@"<br\b[^>]*>", I);
+			rxPDivBR = new Regex(@"</?(?:p|div|li|ul|ol|dl|dt|dd|tr|table|thead|tbody|tfoot|caption|blockquote|pre|h[1-6]|nav|aside|main|form|fieldset|figure|address|hr|center|" + HTML5TAGS + @")\b[^>]*>", I);
+			rxTD = new Regex(@"</?t[dh]\b[^>]*>", I);
+			rxTag = new Regex(@"<[!?/]?[A-Za-z][^>]*>", RegexOptions.Compiled);
+			rxRemoveOtherTags = new Regex("<[^>]*>", RegexOptions.Compiled);
+			rxMultiSpaces = new Regex(@"[ \t\r\n\f\v]+", RegexOptions.Compiled);
+			rxNVP = new Regex(@"(?<NAME>[^\s=/>""']+)(?:\s*=\s*(?:""(?<VALUE>[^""]*)""|'(?<VALUE>[^']*)'|(?<VALUE>[^\s>""']+)))?", RegexOptions.Compiled);
+			rxAnchor = new Regex(@"<a(?<TAGBODY>\s[^>]*)?>(?<NAME>.*?)</a\s*>(?<TERM>['‘]s\b)?", IS);
+			rxJavascript = new Regex(@"javascript:[\w.$]*\((?<ARGS>[^)]*)\)", I);
+			rxProtocol = new Regex(@"^[a-z][a-z0-9+.-]*:", I);
+			rxNext = new Regex(@"^\s*(?:Next(?:\s+(?:page|\d+))?|More)\s*[»>›→]*\s*$", I);
+			rxAudio = new Regex(@"\.(?:mp3|m4a|wav|ogg|oga|aac|flac|wma)(?:[?#]|$)", I);
+			rxVideo = new Regex(@"\.(?:mp4|m4v|avi|mov|wmv|webm|mkv)(?:[?#]|$)|youtube\.com/(?:embed|watch)|youtu\.be/|vimeo\.com/", I);
+			rxDownloadUrl = new Regex(@"\." + DOWNLOADEXTPAT + @"(?:[?#]|$)", I);
+			// Page numbers: PAGE is the number, MATCH the name and "=" before it.
+			rxPage = new Regex(@"[?&/]" + PAGEALT + @"[=/](?<PAGE>\d+)(?!\d)", I);
+			rxPage2 = new Regex(@"\bPage\s+(?<PAGE>\d+)", I);
+			rxPage3 = new Regex(@"(?<MATCH>[?&]" + PAGEALT + @"=)(?<PAGE>\d+)(?!\d)", I);
+			rxPageN = new Regex(@"^\s*(?:Page\s*)?(?<PAGE>\d+)\s*$", I);
+			rxPageNum = new Regex(@"[/?&](?:page|pg)[/=-]?(?<PAGE>\d+)/?(?:$|[?#&])", I);
+			rxPageNum2 = new Regex(@"[-_](?:p|page)(?<PAGE>\d+)(?:\.\w+)?/?$", I);
+			rxLevelNum = new Regex(@"/(?<PAGE>\d+)/?$", RegexOptions.Compiled);
+			rxPageUrl = new Regex(@"page(?<PAGE>\d+)\.\w+$", I);
+			rxPageAnchors = new Regex(@"<a\s[^>]*>\s*(?<ANCHOR>\d{1,4})\s*</a\s*>", I);
+			rxNextPageLinks = new Regex(@"<(?:span|a|li|em|strong|b)(?<DATA>\s[^>]*)>\s*(?<PAGE>\d{1,4})\s*</", I);
 
 		}
 		#endregion

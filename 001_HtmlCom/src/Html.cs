@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using DradeVia;
 
 namespace HtmlCom
 {
@@ -114,7 +115,7 @@ namespace HtmlCom
                 {
                     // A bare "#x" is kept only when dictLabel knows it. "/path#x" is rooted at
                     // BaseDomain, and "path#x" is left as is. A relative link without a fragment
-                    // gets a leading slash, e.g. "p.html" becomes "/p.html".
+                    // is resolved later on the page's address or base.
                     int q = href.IndexOf("#");
                     if (q >= 0)
                     {
@@ -133,8 +134,6 @@ namespace HtmlCom
                         else
                             href += sharptext;
                     }
-                    else if (!href.StartsWith("/"))
-                        href = "/" + href;
                     if (name == "")
                     {
                         Match m1 = Regex.Match(href, @"page=(?<PAGE>\d+)", RegexOptions.IgnoreCase);
@@ -298,7 +297,7 @@ namespace HtmlCom
                 if (Regex.IsMatch(name, "javascript\\S", RegexOptions.IgnoreCase))
                     return "";
                 text = name.Replace(HDRSTART, "").Replace(HDREND, "");
-                if (name.StartsWith(IMAGE) || Regex.IsMatch(name, HDREND + "[" + EMPHASIS2 + ANCHOREND + "]" + SINGLECRLF))
+                if (name.StartsWith(IMAGE) || Regex.IsMatch(name, ESC(HDREND) + "[" + ESC(EMPHASIS2 + ANCHOREND) + "]" + ESC(SINGLECRLF)))
                     morePart = FORCECRLF + morePart;
                 if (text.Contains("<"))
                     text = rxRemoveOtherTags.Replace(text, "");
@@ -897,6 +896,16 @@ namespace HtmlCom
             s = s.Replace("′", "%E2%80%B2");
             s = s.Replace("″", "%E2%80%B3");
             return s;
+        }
+        /// <summary>This exclusively relates to "<--" and/or "-->" patterns in text.</summary>
+        private string EvalDelTag(Match match)
+        {
+            // "/" in the TAG group marks the closing form "-->". Either form is escaped so it is not
+            // read as a comment delimiter.
+            if (match.Groups["TAG"].Value.StartsWith("/"))
+                return "--&gt;";
+            else
+                return "&lt;--";
         }
     }
 }

@@ -120,7 +120,7 @@ namespace HtmlCom
 		public static readonly string SOFTSPACE = "™™”";
 		public static readonly string KILLSPACE = "£";
 		public static readonly string REPLACEWITH2FORCECRLF = "¢";
-		public static readonly string NULLCHAR = "";
+		public static readonly string NULLCHAR = "\0";
 		public static readonly string NOSPLITFLAG = "µ";
 		/// <summary>
 		/// RIGHTBRACE mirrors the first four characters of LEFTBRACE in reverse order, and only
@@ -172,7 +172,11 @@ namespace HtmlCom
 		private static readonly string WHITESPACE2 = "[" + WHITESPACE + "]";
 		private static readonly string WHITESPACE3 = "[" + WHITESPACE + "]+";
 		private static readonly string WHITESPACEALL = @"[*&#;_A-Za-z0-9\-" + WHITESPACE + "]";
-		private static readonly char[] cWHITESPACE = (WHITESPACE2 + CRLFS_PLUS + BLANKPLACEHOLDER1 + BLANKPLACEHOLDER2).ToCharArray();
+		/// <summary>
+		/// The characters that WHITESPACE names, line breaks and the blank placeholders (the pattern text
+		/// itself would add letters and digits such as the s of \s).
+		/// </summary>
+		private static readonly char[] cWHITESPACE = (" \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP + BLANKPLACEHOLDER1 + BLANKPLACEHOLDER2).ToCharArray();
 		/// <summary>
 		/// This takes characters 1 to 3 of each brace, which gives '[', '~', '{' from LEFTBRACE and
 		/// '~', ']', '`' from RIGHTBRACE. Both strings must keep at least four characters, or type
@@ -182,7 +186,7 @@ namespace HtmlCom
 		private static readonly char[] cWHITESPACE3 = (WHITESPACE + CRLFS + SINGLECRLF + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
 		private static readonly char[] cWHITESPACEALL = (WHITESPACEALL + CRLFS + SINGLECRLF + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
 		private static readonly char[] cSPACES = ("¸™" + WHITESPACE).ToCharArray();
-		private static readonly char[] cSPACES2 = "p;hz¡£¬//\\ ⎪问⋄☺©?=1234567890°℃﹖？！".ToCharArray();
+		private static readonly char[] cSPACES2 = ";¡£¬//\\ ⎪问⋄☺©?=°℃﹖？！".ToCharArray();
 		internal static readonly string pSPACESp = "(" + ALLSPACES2 + "™¸)+";
 		internal static readonly string pSPACESp0 = "^(?:" + ALLSPACES2 + "™¸)";
 		internal static readonly string pSPACESp1 = "(?:" + ALLSPACES2 + "™¸)$";
@@ -199,8 +203,8 @@ namespace HtmlCom
 		/// pattern, which is why aXWS2 and pXWSp wrap it in a group.
 		/// </summary>
 		private static readonly string XWS = WHITESPACE3 + "|" + CRLFS_PLUS + "";
-		public static readonly char[] cXWS = XWS.ToCharArray();
-		private static readonly char[] cCRLFS = CRLFS.ToCharArray();
+		public static readonly char[] cXWS = (" \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP).ToCharArray();
+		private static readonly char[] cCRLFS = "\r\n".ToCharArray();
 		private static readonly string aXWS = XWS + "|";
 		/// <summary>
 		/// Because of the empty alternative, pXWSp0 and pXWSp1 also succeed at the start or end of

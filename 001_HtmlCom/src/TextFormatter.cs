@@ -129,7 +129,7 @@ namespace HtmlCom
                                             .Replace("<BR><BR>", "\r\n\r\n")
                                             .Replace("<BR>", " ")
                                     , EvalHtml)
-                                , maxlen), EvalHtml2).Replace("\r\n", " <BR>")
+                                , maxlen), EvalHtml2).Replace(Environment.NewLine, " <BR>")
                         , ">${A}</A>")
                     , ">${B}</b>")
                 , "</A> ")
