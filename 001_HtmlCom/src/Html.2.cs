@@ -140,6 +140,17 @@ namespace HtmlCom
 			rxLevelNum = new Regex(@"/(?<PAGE>\d+)/?$", RegexOptions.Compiled);
 			rxPageUrl = new Regex(@"page(?<PAGE>\d+)\.\w+$", I);
 			rxPageAnchors = new Regex(@"<a\s[^>]*>\s*(?<ANCHOR>\d{1,4})\s*</a\s*>", I);
+			rxNoscript = new Regex(@"<noscript\b[^>]*>(?<TEXT>.*?)</noscript\s*>", IS);
+			rxFrame = new Regex(@"(?<IFRAME><iframe\b[^>]*>)(?<TEXT>.*?)</iframe\s*>", IS);
+			rxFrame2 = new Regex(@"(?<FRAME><frame\b[^>]*>)(?<TEXT>)", I);
+			rxDel = new Regex("(?<TAG><--|-->)", RegexOptions.Compiled);
+			// An opening tag hidden by its style (or class), or by the hidden attribute.
+			rxHidden = new Regex(@"<(?<TAG>[a-z][\w:-]*)\b(?=[^>]*?(?:\shidden(?=[\s/>=])|\s(?:style|class)\s*=\s*[""'][^""']*(?:display\s*:\s*none|visibility\s*:\s*hidden)))[^>]*>", I);
+			rxImg = new Regex(@"<img\b[^>]*>", I);
+			rxEmphasis = new Regex(@"<(?<END>/?)(?:" + aEMPHASISTAGS + @")\b[^>]*>", I);
+			rxList = new Regex(@"<(?<END>/?)(?<TAG>ul|ol|li)\b(?<ATTR>[^>]*)>", I);
+			rxTableText = new Regex(@"<table\b[^>]*>(?:(?!<table\b).)*?</table\s*>", IS);
+			rxTDText = new Regex(@"<t[dh]\b[^>]*>(?<TEXT>.*?)(?=<t[dh]\b|</tr\s*>|\z)", IS);
 			rxNextPageLinks = new Regex(@"<(?:span|a|li|em|strong|b)(?<DATA>\s[^>]*)>\s*(?<PAGE>\d{1,4})\s*</", I);
 
 		}

@@ -841,8 +841,9 @@ namespace HtmlCom
             }
             if (!(url.Trim() == ""))
             {
-                // Dots on both sides keep ".doc" from matching ".docx".
-                return @".3dm.3g2.3gp.3gp2.3gpp.7z.8bi.aac.accdb.adt.adts.ai.aif.aifc.aiff.app.asf.asx.au.avi.bin.bmp.cab.cda.cer.cgi.com.cpl.csr.css.cur.dat.db.dbf.deb.dll.dmp.doc.docx.drv.dvr-ms.dwg.dxf.efx.eps.exe.flac.flv.fnt.fon.fpx.gadget.gam.gbr.gif.gpx.gz.hqx.iff.indd.ini.ivf.j2c.j2k.jar.jfif.jif.jp2.jpeg.jpg.jpx.jsp.key.keychain.kml.lnk.log.m1v.m2ts.m3u.m4a.m4v.max.mdb.mid.midi.mim.mov.mp2.mp3.mp4.mp4v.mpa.mpe.mpeg.mpg.mpv2.msg.nes.otf.pages.pcd.pct.pdb.pdf.pif.pkg.plugin.png.pps.ppt.pptx.prf.ps.psd.pspimage.qt.qxd.qxp.ra.ra.ram.rar.rels.rm.rmi.rom.rss.rtf.sav.sdf.snd.svg.swf.sys.tax2010.thm.tif.tiff.ttf.uue.vcf.vob.wav.wax.wm.wma.wmd.wms.wmv.wmx.wmz.wpd.wpl.wps.wsf.wvx.xhtml.xll.xlr.xls.xlsx.yuv.".Contains(url + ".");
+                // The extension must equal a whole entry: ".doc" does not match ".docx", nor
+                // ".html" ".xhtml".
+                return Array.IndexOf(@".3dm.3g2.3gp.3gp2.3gpp.7z.8bi.aac.accdb.adt.adts.ai.aif.aifc.aiff.app.asf.asx.au.avi.bin.bmp.cab.cda.cer.cgi.com.cpl.csr.css.cur.dat.db.dbf.deb.dll.dmp.doc.docx.drv.dvr-ms.dwg.dxf.efx.eps.exe.flac.flv.fnt.fon.fpx.gadget.gam.gbr.gif.gpx.gz.hqx.iff.indd.ini.ivf.j2c.j2k.jar.jfif.jif.jp2.jpeg.jpg.jpx.jsp.key.keychain.kml.lnk.log.m1v.m2ts.m3u.m4a.m4v.max.mdb.mid.midi.mim.mov.mp2.mp3.mp4.mp4v.mpa.mpe.mpeg.mpg.mpv2.msg.nes.otf.pages.pcd.pct.pdb.pdf.pif.pkg.plugin.png.pps.ppt.pptx.prf.ps.psd.pspimage.qt.qxd.qxp.ra.ra.ram.rar.rels.rm.rmi.rom.rss.rtf.sav.sdf.snd.svg.swf.sys.tax2010.thm.tif.tiff.ttf.uue.vcf.vob.wav.wax.wm.wma.wmd.wms.wmv.wmx.wmz.wpd.wpl.wps.wsf.wvx.xhtml.xll.xlr.xls.xlsx.yuv.".Split('.'), url.TrimStart('.')) > 0;
             }
             else
                 return false;
@@ -900,9 +901,9 @@ namespace HtmlCom
         /// <summary>This exclusively relates to "<--" and/or "-->" patterns in text.</summary>
         private string EvalDelTag(Match match)
         {
-            // "/" in the TAG group marks the closing form "-->". Either form is escaped so it is not
-            // read as a comment delimiter.
-            if (match.Groups["TAG"].Value.StartsWith("/"))
+            // The TAG group holds "<--" or the closing form "-->". Either form is escaped so it is
+            // not read as a comment delimiter.
+            if (match.Groups["TAG"].Value.StartsWith("-"))
                 return "--&gt;";
             else
                 return "&lt;--";
