@@ -46,12 +46,12 @@ namespace HtmlCom
             string text = Browser.ReplaceSpecialCharacters(htmlText ?? "", "");
             string start = text.TrimStart();
             if ((start.StartsWith("<?xml") || start.StartsWith("<rss")) && start.IndexOf("<html", StringComparison.OrdinalIgnoreCase) < 0)
-                return FormatXML(text);
+                return Regex.Replace(FormatXML(text), "\r?\n", "\r\n");
             if (start.StartsWith("{") || start.StartsWith("["))
             {
                 string json = JsonFormatter.Format(text);
                 if (json != null)
-                    return json;
+                    return Regex.Replace(json, "\r?\n", "\r\n");
             }
             text = rxComment.Replace(text, "");
             text = rxDel.Replace(text, EvalDelTag);
@@ -63,10 +63,10 @@ namespace HtmlCom
             text = rxStyleBal.Replace(text, "");
             text = rxTitle.Replace(text, EvalTitle);
             SetBase(text);
+            SetPagePlus1(fullUrl, text);
             text = rxHead.Replace(text, "");
             text = rxNoscript.Replace(text, EvalNoscript);
             text = RemoveHiddenText(text);
-            SetPagePlus1(Url, text);
 
             // Line breaks of the page's own text count only inside <pre>.
             text = rxPre.Replace(text, m => FORCECRLF + Regex.Replace(m.Groups["TEXT"].Value, "\r?\n", FORCEPRESINGLECRLF) + FORCECRLF);
@@ -199,7 +199,8 @@ namespace HtmlCom
         /// <summary>
         /// A table that holds no other table becomes its text: a line per row, the cells side by
         /// side in columns as wide as their widest cell, separated by DefaultBorder; at most
-        /// MaxColumns columns (the rest join the last), cell text wrapped at MaxColSize.
+        /// MaxColumns columns (the rest join the last), cell text wrapped at MaxColSize
+        /// (a longer word, such as a link kept whole or an inner table's row, stays whole).
         /// </summary>
         private string EvalTable(Match table)
         {
@@ -248,24 +249,18 @@ namespace HtmlCom
             return block;
         }
 
-        /// <summary>Words of line greedily put on lines of at most width; a longer word is cut.</summary>
+        /// <summary>Words of line greedily put on lines of at most width; a longer word has a line of its own.</summary>
         private static IEnumerable<string> WrapLine(string line, int width)
         {
             var current = new StringBuilder();
             foreach (string w in line.Split(' '))
             {
-                string word = w;
-                if (current.Length > 0 && current.Length + 1 + word.Length > width)
+                if (current.Length > 0 && current.Length + 1 + w.Length > width)
                 {
                     yield return current.ToString();
                     current.Clear();
                 }
-                while (word.Length > width)
-                {
-                    yield return word.Substring(0, width);
-                    word = word.Substring(width);
-                }
-                current.Append(current.Length > 0 ? " " : "").Append(word);
+                current.Append(current.Length > 0 ? " " : "").Append(w);
             }
             yield return current.ToString();
         }

@@ -60,7 +60,7 @@ namespace HtmlCom
         /// The attributes of a tag (or of the text after its name) by upper-case name; an attribute
         /// without a value gets noValue. The first of repeated names counts.
         /// </summary>
-        private static Dictionary<string, string> GetNVP(string tagText, string noValue = "")
+        internal static Dictionary<string, string> GetNVP(string tagText, string noValue = "")
         {
             var nvp = new Dictionary<string, string>();
             tagText = Regex.Replace(tagText, @"^\s*<[\w:-]*", "");
@@ -134,7 +134,7 @@ namespace HtmlCom
         /// <summary>The text shown for a link without a name: the link between [LINK] and [ENDLINK].</summary>
         private static string GetUnnamedLinkAnchor(string href)
         {
-            return UNNAMEDLINKPREFIX + " " + PreLinkText + href + " " + UNNAMEDLINKSUFFIX + (LinkSuffix == "" ? " " : LinkSuffix);
+            return UNNAMEDLINKPREFIX + " " + PreLinkText.TrimStart() + href + " " + UNNAMEDLINKSUFFIX + (LinkSuffix == "" ? " " : LinkSuffix);
         }
 
         /// <summary>
