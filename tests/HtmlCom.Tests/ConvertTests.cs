@@ -22,11 +22,11 @@ namespace HtmlCom.Tests
         [Fact]
         public void LinksComeInlineWithPreLinkTextAndLinkSuffix()
         {
-            string page = "<p>See <a href=\"b.html\">the page</a>, <a href=\"mailto:x@y.z\">mailto:x@y.z</a> and "
+            string page = "<p>See <a href=\"b.html\" title=\"The author\">Bob</a>'s, <a href=\"mailto:x@y.z\">mailto:x@y.z</a> and "
                 + "<a href=\"javascript:open('http://c.org/p')\">pop</a>.</p><p><a href=\"/pic\"></a></p>";
-            Assert.Equal("See the page <http://127.0.0.1:8080/dir/b.html> , [MAILTO] and pop <http://c.org/p> .",
+            Assert.Equal("See Bob [The author]'s <http://127.0.0.1:8080/dir/b.html> , [MAILTO] and pop <http://c.org/p> .",
                 Convert(page, preLinkText: " <", linkCRLF: "> "));
-            Assert.Equal(Lines("See the page http://127.0.0.1:8080/dir/b.html , [MAILTO] and pop http://c.org/p .", "", "[LINK] http://127.0.0.1:8080/pic [ENDLINK]"),
+            Assert.Equal(Lines("See Bob [The author]'s http://127.0.0.1:8080/dir/b.html , [MAILTO] and pop http://c.org/p .", "", "[LINK] http://127.0.0.1:8080/pic [ENDLINK]"),
                 Convert(page, 0x8));
         }
 
