@@ -113,7 +113,6 @@ namespace HtmlCom
 			rxBase = new Regex(@"<base\s[^>]*>", I);
 			rxBody = new Regex(@"<body\b[^>]*>(?<BODY>.*?)(?:</body\s*>|\z)", IS);
 			rxLink = new Regex(@"<link\s[^>]*>", I);
-			rxMeta = new Regex(@"<meta\s[^>]*>", I);
 			rxPre = new Regex(@"<pre\b[^>]*>(?<TEXT>.*?)</pre\s*>", IS);
 			rxHx = new Regex(@"<h(?<LEVEL>[1-6])\b[^>]*>(?<TEXT>.*?)</h\k<LEVEL>\s*>", IS);
 			rxBR = new Regex(@"<br\b[^>]*>", I);

@@ -92,11 +92,7 @@ namespace HtmlCom
             if (WasCancelled(nameof(Convert2)))
                 return "";
 
-            text = rxPDivBR.Replace(text, FORCECRLF);
-            text = rxTD.Replace(text, " ");
-            text = rxTag.Replace(text, "");
-            text = HTMLToUnicode.Translate(text, false);
-            text = ToLines(text);
+            text = PlainLines(text);
             if (removeDuplicateLines)
                 text = RemoveRepeatedLines(text);
             if (fixUpRunOnText)
@@ -229,7 +225,7 @@ namespace HtmlCom
             {
                 var block = new TextBlock { Delim = border };
                 for (int i = 0; i < row.Count; i++)
-                    block.AppendColumns(row[i], border, widths[i]);
+                    block.AppendColumns(row[i], widths[i]);
                 block.AppendVerticalDelim(0);
                 lines.AddRange(block.List);
             }
@@ -239,14 +235,21 @@ namespace HtmlCom
         /// <summary>A cell's text as a block of lines no longer than MaxColSize.</summary>
         private static TextBlock CellBlock(string html)
         {
-            string text = rxBR.Replace(html, FORCEPRESINGLECRLF);
-            text = rxPDivBR.Replace(text, FORCECRLF);
-            text = HTMLToUnicode.Translate(rxTag.Replace(text, ""), false);
             var block = new TextBlock();
-            foreach (string line in ToLines(text).Split('\n'))
-                foreach (string part in WrapLine(line.Trim(' '), Math.Max(1, MaxColSize)))
+            foreach (string line in PlainLines(html).Split('\n'))
+                foreach (string part in WrapLine(line, Math.Max(1, MaxColSize)))
                     block.Add(part);
             return block;
+        }
+
+        /// <summary>
+        /// What is left of the markup as lines: block tags end lines, cell tags leave a space,
+        /// other tags go and entities become characters.
+        /// </summary>
+        private static string PlainLines(string html)
+        {
+            string text = rxTD.Replace(rxPDivBR.Replace(html, FORCECRLF), " ");
+            return ToLines(HTMLToUnicode.Translate(rxTag.Replace(text, ""), false));
         }
 
         /// <summary>Words of line greedily put on lines of at most width; a longer word has a line of its own.</summary>
