@@ -17,6 +17,8 @@ namespace HtmlCom
         private const string BULLET = "•";
         /// <summary>The space that keeps table columns, list indents and links together until the end.</summary>
         private const char HARDSPACE = '\u2007';
+        /// <summary>Starts each list item's and table row's line, so the run-on step leaves it apart; gone before wrapping.</summary>
+        private const char KEEPLINE = '\u2008';
 
         /// <summary>
         /// Turns a page into readable plain text: script, style, head and comments go, the title
@@ -97,7 +99,7 @@ namespace HtmlCom
                 text = RemoveRepeatedLines(text);
             if (fixUpRunOnText)
                 text = JoinRunOnLines(text);
-            text = Wrap(text, MaxLineSize).Replace(HARDSPACE, ' ');
+            text = Wrap(text.Replace(KEEPLINE.ToString(), ""), MaxLineSize).Replace(HARDSPACE, ' ');
             text = Regex.Replace(text, " +(?=\n|$)", "").Replace("\n", "\r\n");
             if (addHeader && !isANextPage && title != "")
                 text = HTMLToUnicode.Translate(title, false) + "\r\n\r\n" + text;
@@ -177,7 +179,7 @@ namespace HtmlCom
                         bullet = n + ".";
                         numbers.Push(n + 1);
                     }
-                    return between + new string(HARDSPACE, INDENTSIZE * (level - 1)) + bullet + (bullet == "" ? "" : " ");
+                    return between + KEEPLINE + new string(HARDSPACE, INDENTSIZE * (level - 1)) + bullet + (bullet == "" ? "" : " ");
                 }
                 if (end)
                 {
@@ -229,14 +231,14 @@ namespace HtmlCom
                 block.AppendVerticalDelim(0);
                 lines.AddRange(block.List);
             }
-            return FORCECRLF + string.Join(FORCEPRESINGLECRLF, lines.Select(l => l.TrimEnd().Replace(' ', HARDSPACE))) + FORCECRLF;
+            return FORCECRLF + string.Join(FORCEPRESINGLECRLF, lines.Select(l => KEEPLINE + l.TrimEnd().Replace(' ', HARDSPACE))) + FORCECRLF;
         }
 
         /// <summary>A cell's text as a block of lines no longer than MaxColSize.</summary>
         private static TextBlock CellBlock(string html)
         {
             var block = new TextBlock();
-            foreach (string line in PlainLines(html).Split('\n'))
+            foreach (string line in PlainLines(html).Replace(KEEPLINE.ToString(), "").Split('\n'))
                 foreach (string part in WrapLine(line, Math.Max(1, MaxColSize)))
                     block.Add(part);
             return block;
@@ -327,20 +329,17 @@ namespace HtmlCom
         }
 
         /// <summary>
-        /// Each paragraph of several lines is read as text broken by hand at the width of its
-        /// longest line, and TextFormatter.ParagraphReformatter joins its lines back.
+        /// Each run of several lines that are neither blank nor list items or table rows is read
+        /// as text broken by hand at the width of its longest line, and
+        /// TextFormatter.ParagraphReformatter joins its lines back.
         /// </summary>
         private static string JoinRunOnLines(string text)
         {
-            var paragraphs = Regex.Split(text, "\n\n").Select(p =>
+            return Regex.Replace(text, "^[^\n" + KEEPLINE + "].*(\n[^\n" + KEEPLINE + "].*)+", run =>
             {
-                string[] lines = p.Split('\n');
-                if (lines.Length < 2)
-                    return p;
-                int width = lines.Max(l => l.Length) - 1;
-                return TextFormatter.ParagraphReformatter(p, width).Replace("\r\n", "\n");
-            });
-            return string.Join("\n\n", paragraphs);
+                int width = run.Value.Split('\n').Max(l => l.Length) - 1;
+                return TextFormatter.ParagraphReformatter(run.Value, width).Replace("\r\n", "\n");
+            }, RegexOptions.Multiline);
         }
 
         /// <summary>

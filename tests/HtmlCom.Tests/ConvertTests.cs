@@ -121,8 +121,10 @@ namespace HtmlCom.Tests
         public void RepeatedLinesRunOnTextAndLongLinks()
         {
             Assert.Equal(Lines("Menu", "", "Story", ""  , "Story end"), Convert("<p>Menu</p><p>Story</p><p>Menu</p><p>Story end</p>", 0x40));
-            string pre = "<pre>The quick brown fox jumps over\nthe lazy dog and runs far away\nfrom here.\n\nNew paragraph.</pre>";
-            Assert.Equal(Lines("The quick brown fox jumps over the lazy dog and runs far away from here.", "", "New paragraph."), Convert(pre, 0x80));
+            string pre = "<pre>The quick brown fox jumps over\nthe lazy dog and runs far away\nfrom here.\n\nNew paragraph.</pre>"
+                + "<ol><li>Dig<ul><li>deep</li></ul></li><li>Sow</li></ol><dl><dt>Tea</dt><dd>A drink</dd></dl><table><tr><td>Name</td><td>Age</td></tr><tr><td>Ann</td><td>31</td></tr></table>";
+            Assert.Equal(Lines("The quick brown fox jumps over the lazy dog and runs far away from here.", "", "New paragraph.", "",
+                "1. Dig", "    • deep", "2. Sow", "", "Tea", "    A drink", "| Name | Age |", "| Ann  | 31  |"), Convert(pre, 0x80));
             string link = "<p>" + string.Concat(Enumerable.Repeat("word ", 6)) + "<a href=\"/a/long/address\">the linked words</a> tail</p>";
             Assert.Equal(Lines("word word word word word word", "the linked words http://127.0.0.1:8080/a/long/address", "tail"), Convert(link, maxLineSize: 40));
         }
