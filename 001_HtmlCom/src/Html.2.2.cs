@@ -49,9 +49,7 @@ namespace HtmlCom {
 			// Runs before the next line collapses all break markers, so a single-CRLF plus
 			// forced-CRLF pair still exists to become a blank "@" item.
 			List = Regex.Replace(List, DOUBLESPACING, "</LI><LI BULLET=NONE>" + BLANKLINECHAR + "</LI><LI BULLET=NONE>", RegexOptions.IgnoreCase);
-			// The pattern is a character class, so any run of "&", "F", "O", ";" and other letters
-			// from FORCECRLF also collapses into one ¶, not just whole markers.
-			List = Regex.Replace(List, "[" + FORCECRLF + SINGLECRLF + "]+", SINGLECRLF); //replace forced crlf and single crlf with single crlf
+			List = Regex.Replace(List, "(" + FORCECRLF + "|" + SINGLECRLF + ")+", SINGLECRLF); //replace forced crlf and single crlf with single crlf
 
 			string sNewList = sMarkers + LiOpen + List + LiClose;
 			sNewList = Regex.Replace(sNewList, @"<LI>(?<TAG><[^>]+>)</LI>", "${TAG}", RegexOptions.IgnoreCase); //strip containing LI tags

@@ -459,7 +459,7 @@ namespace HtmlCom
 				{
 					return;
 				}
-				if (_url.ToLower().StartsWith("file"))
+				if (_url.ToLower().StartsWith("file:"))
 				{
 					if (File.Exists(_url.Substring(8)))
 					{

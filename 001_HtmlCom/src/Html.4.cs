@@ -122,26 +122,26 @@ namespace HtmlCom
           if (j >= 0)
           {
             //  if href contains a label, preferentially substitute another link having the same label.
-            string fragUC = href.Substring(j).ToUpper();
+            string frag = href.Substring(j), fragUC = frag.ToUpper();
             if (j == 0)
               href = "";
             else
               href = href.Substring(0, j);
-            // When a fragment-only link's label is known in dictLabel, the upper-cased fragment
-            // itself becomes the href. Otherwise the href is left empty.
+            // When a fragment-only link's label is known in dictLabel (by its upper-cased
+            // fragment), the fragment itself becomes the href. Otherwise the href is left empty.
             if (href == "" | href == "/")
             {
               //  this is very dicey, because we can't know for sure whether the label here MAY be on this page (or if we're even processing the correct page).
               if (dictLabel.ContainsKey(fragUC))
-                href = fragUC;
+                href = frag;
             }
             else if (href.StartsWith("/"))
-              href = BaseDomain.TrimEnd('/') + href + fragUC;
+              href = BaseDomain.TrimEnd('/') + href + frag;
             else
-              href += fragUC;
+              href += frag;
           }
           else if (!href.StartsWith("/"))
-            href = "/" + href;
+            href = MakeAbsoluteUrl(href);
           //
           // if this is a NextLink with no text, maybe it's a page change?
           //
@@ -470,8 +470,8 @@ namespace HtmlCom
           int k = newAnchorLink.IndexOf(ANCHORLINKINDICATOR2);
           if (k > -1)
           {
-            if (t1.EndsWith(FORCECRLF))
-              k--;
+            if (newAnchorLink.Substring(0, k).EndsWith(FORCECRLF))
+              k -= FORCECRLF.Length;
             //  no need for SPLITTER as anchor is at EOL
             t1 = newAnchorLink.Substring(0, k);
           }
@@ -773,7 +773,7 @@ namespace HtmlCom
         string altText = match.Groups["TEXT"].Value.Trim();
         altText = altText.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&LT;", "<").Replace("&GT;", ">");
         Dictionary<string, string> dict = Html.GetNVP(frameTag);
-        string key2 = this.dictKeyContains(dict, "SRC");
+        string key2 = dict.ContainsKey("SRC") ? "SRC" : this.dictKeyContains(dict, "SRC");
         if (key2 == "SRC")
           srcVal = dict["SRC"];
         else if (key2.EndsWith("SRC"))

@@ -456,8 +456,8 @@ namespace HtmlCom
                     int p = text.IndexOf(ANCHORLINKINDICATOR2);
                     if (p > -1)
                     {
-                        if (linktext.EndsWith(FORCECRLF))
-                            p--;
+                        if (text.Substring(0, p).EndsWith(FORCECRLF))
+                            p -= FORCECRLF.Length;
                         linktext = text.Substring(0, p);
                     }
                 }
@@ -728,7 +728,7 @@ namespace HtmlCom
                 text = text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&LT;", "<").Replace("&GT;", ">");
                 var nvp = GetNVP(str2);
                 // An exact "SRC" key is preferred, then a key ending in "SRC".
-                string si = dictKeyContains(nvp, "SRC");
+                string si = nvp.ContainsKey("SRC") ? "SRC" : dictKeyContains(nvp, "SRC");
                 if (si == "SRC")
                     url = nvp["SRC"];
                 else if (si.EndsWith("SRC"))

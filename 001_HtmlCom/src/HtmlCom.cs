@@ -144,8 +144,6 @@ namespace HtmlCom
 		/// ENDHIDDENTEXT is STARTHIDDENTEXT reversed.
 		/// </summary>
 		public static readonly string ENDHIDDENTEXT = "XXTTHHSS";
-		public static readonly string STARTHIDDENTEXTMARKER = "{[{" + STARTHIDDENTEXT + "}]}" + CRLFS;
-		public static readonly string ENDHIDDENTEXTMARKER = "{[{" + ENDHIDDENTEXT + "}]}" + CRLFS;
 		public static readonly string TABLEINDEXSTART = "©" + "™ ¡" + "💿⬜✔" + "ᴅᴀɪsʏ" + "䷀䷁䷂䷃䷄䷅䷆䷇䷈䷉䷊䷋䷌䷍䷎䷏䷐䷑䷒䷓䷔䷕䷖䷗䷘䷙䷚䷛䷜䷝䷞䷟䷠䷡䷢䷣䷤䷥䷦䷧䷨䷩䷪䷫䷬䷭䷮䷯䷰䷱䷲䷳䷴䷵䷶䷷䷸䷹䷺䷻䷼䷽䷾䷿" + "💿⬜✔" + "www.codeproject.com/Articles/1020177/Yet-Another-HTML-Converter";
 		public static readonly string TABLEINDEXEND = "¶" + "€ ∑" + "💿⬜✔" + "ᴠɪɴᴇ" + "☯☮☭⚅始業☰☷⚏☵☲урок⚎☶☳☫器芸齋✐✎✌✊✞✡♲⚝⚒⚪☨☣✠⌨✒✉☎✄@" + "💿⬜✔" + "yetanotherhtmlconverter.codeproject.com";
 		/// <summary>
@@ -153,6 +151,8 @@ namespace HtmlCom
 		/// for aCRLFS, "LS" and "PS".
 		/// </summary>
 		internal static readonly string CRLFS = "7S8R9S" + NULLCHAR + "7N8L9EE";
+		public static readonly string STARTHIDDENTEXTMARKER = "{[{" + STARTHIDDENTEXT + "}]}" + CRLFS;
+		public static readonly string ENDHIDDENTEXTMARKER = "{[{" + ENDHIDDENTEXT + "}]}" + CRLFS;
 		private static readonly string CRLFS_PLUS = CRLFS + "|CR|LF";
 		private static readonly string aCRLFS = CRLFS + "|CR|LF|LS|PS";
 		/// <summary>
@@ -164,7 +164,7 @@ namespace HtmlCom
 		private static readonly string pALLCRLFSp0 = "^(?:" + aCRLFS + ")";
 		private static readonly string pALLCRLFSp1 = "(?:" + aCRLFS + ")$";
 		private static readonly string pALLCRLFSp2 = "^(" + aCRLFS + ")$";
-		internal static readonly string aALLSPACES = @"[\f\t \v\s\p{Zs}\u3000\u00A0\uFEFF}]";
+		internal static readonly string aALLSPACES = @"[\f\t \v\s\p{Zs}\u3000\u00A0\uFEFF]";
 		internal static readonly string aALLSPACES2 = aALLSPACES + "|";
 		private static readonly string ALLSPACES = aALLSPACES + "";
 		private static readonly string ALLSPACES2 = aALLSPACES2 + "";
@@ -183,8 +183,12 @@ namespace HtmlCom
 		/// initialization throws an index error.
 		/// </summary>
 		private static readonly char[] cWHITESPACE2 = cWHITESPACE.Concat<char>(new char[] { LEFTBRACE[1], RIGHTBRACE[1], LEFTBRACE[2], RIGHTBRACE[2], LEFTBRACE[3], RIGHTBRACE[3], INDENTSPACEINDICATOR[0], LISTBULLETCHAR[0] }).ToArray<char>();
-		private static readonly char[] cWHITESPACE3 = (WHITESPACE + CRLFS + SINGLECRLF + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
-		private static readonly char[] cWHITESPACEALL = (WHITESPACEALL + CRLFS + SINGLECRLF + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
+		/// <summary>
+		/// Real characters again, with the emphasis marks; cWHITESPACEALL adds the punctuation that
+		/// WHITESPACEALL names, but none of its letters or digits.
+		/// </summary>
+		private static readonly char[] cWHITESPACE3 = (" \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
+		private static readonly char[] cWHITESPACEALL = ("*&#;_-" + " \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
 		private static readonly char[] cSPACES = ("¸™" + WHITESPACE).ToCharArray();
 		private static readonly char[] cSPACES2 = ";¡£¬//\\ ⎪问⋄☺©?=°℃﹖？！".ToCharArray();
 		internal static readonly string pSPACESp = "(" + ALLSPACES2 + "™¸)+";
@@ -288,10 +292,10 @@ namespace HtmlCom
 		public static readonly string HDRSTART = HDRMARKER + "°k∂h" + NBSP;
 		public static readonly string HDREND = NBSP + "ub∂k" + HDRMARKER;
 		private static readonly string hdrStartPattern = Regex.Escape(HDRSTART);
-		private static readonly string hdrStartPattern2 = "[" + HDRMARKERS + "][a-z]{2}" + XWS;
+		private static readonly string hdrStartPattern2 = "[" + HDRMARKERS + "][a-z]{2}(?:" + XWS + ")";
 		private static readonly string hdrEndPattern = Regex.Escape(HDREND);
-		private static readonly string hdrEndPattern2 = XWS + "[a-z]{2}[" + HDRMARKERS + "]";
-		private static readonly string emptyHeaderPattern = "@^(" + hdrStartPattern + "(" + hdrEndPattern + "))" + XWS + "$@x";
+		private static readonly string hdrEndPattern2 = "(?:" + XWS + ")[a-z]{2}[" + HDRMARKERS + "]";
+		private static readonly string emptyHeaderPattern = "^(" + hdrStartPattern + "(" + hdrEndPattern + "))(?:" + XWS + ")*$";
 		/// <summary>
 		/// This has the same value as INDENTSPACEINDICATORNBSP but is not readonly, so it can be
 		/// reassigned while the other cannot.

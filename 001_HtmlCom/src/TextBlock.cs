@@ -67,13 +67,14 @@ namespace HtmlCom
                     if (row[i] == ' ')
                     {
                         list.Add(row.Substring(0, i));
+                        if (i > Width) Width = i;
                         row = row.Substring(i + 1).Trim(' ');
                         break;
                     }
                 }
             }
             list.Add(row);
-            // Width tracks the longest row ever added and is never reduced by splitting.
+            // Width tracks the longest row or piece ever added.
             if (row.Length > Width) Width = row.Length;
             return List;
         }
@@ -198,19 +199,19 @@ namespace HtmlCom
                     var ld = Delim.TrimStart();
                     // A row that starts blank gets the separator's leading part in place of its
                     // first characters.
-                    if (s[0] == ' ' || s[0]==Cell.BlankPlaceHolder1) s = ld + s.Substring(ld.Length);
+                    if (s.Length > 0 && (s[0] == ' ' || s[0]==Cell.BlankPlaceHolder1)) s = ld + s.Substring(Math.Min(ld.Length, s.Length));
                     if (s.Length < width) s = s.PadRight(width);
                     // A row ending in the placeholder gets spaces instead of the trailing
                     // separator.
-                    if (s.TrimEnd().EndsWith(Cell.BlankPlaceHolder1.ToString()))s += "".PadRight(dL);
-                    else s += d;
+                    var e = s.TrimEnd().EndsWith(Cell.BlankPlaceHolder1.ToString()) ? "".PadRight(dL) : d;
+                    s += e;
 
                     if (s.Length < minWidth)
                     {
                         // Short rows are padded so the separator ends at column minWidth + 1.
-                        s=s.Substring(0,s.Length - dL).PadRight(1+minWidth - dL) + d;
+                        s=s.Substring(0,s.Length - dL).PadRight(1+minWidth - dL) + e;
                     }
-                    else if (s.Length > minWidth)
+                    else if (s.Length > minWidth && e == d)
                     {
                         var r0 = Delim.TrimEnd(' ');
                         s = s.Substring(0, s.Length - r0.Length)+ r0;

@@ -56,6 +56,13 @@ namespace HtmlCom.Tests
             left.Delim = " | ";
             left.AppendVerticalDelim(0);
             Assert.Equal("|     | x  |", left.List[0]);
+            // An empty row, and a blank row shorter than the separator's leading part.
+            var rows = new TextBlock("");
+            rows.Add(" ");
+            rows.Add("ab");
+            rows.Delim = " | ";
+            rows.AppendVerticalDelim(0);
+            Assert.Equal(new[] { "   |", "|  |", "ab |" }, rows.List.ToArray());
         }
     }
 }
