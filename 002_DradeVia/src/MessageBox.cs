@@ -106,6 +106,7 @@ namespace DradeVia {
                 optionMenu.inputTextBox.SelectAll();
                 optionMenu.inputTextBox.Focus();
                 optionMenu.ShowDialog();
+                optionMenu.Dispose();
                 // A null Msg (cancelled) gives "\x01ESC", which is told apart from an empty
                 // answer.
                 return (optionMenu.Msg != null) ? optionMenu.Msg : ((char)1).ToString()+"ESC";
@@ -122,6 +123,7 @@ namespace DradeVia {
                                     || optionMenu.prtb.ScrollBars == RichTextBoxScrollBars.ForcedBoth 
                                     ? false : true;
 
+            using (optionMenu)
             if (optionMenu.ShowDialog() == DialogResult.OK) {
                 number = optionMenu.Number;
                 return optionMenu.Msg;

@@ -190,7 +190,7 @@ namespace DradeVia
             // 14pt;red;Bye" is padded to end in "~;;", which yields two segments: "Hi" in Arial
             // red and "Bye" in the defaults.
             var matches = Regex.Match(prompt,
-                        @"((?<TEXT>.*?)~(?<FONT>.*?(,\s*(?<FS>\d+)\s*pt.*?))?;(?<COLOR>.*?);)+",
+                        @"((?<TEXT>.*?)~(?<FONT>([^;]*?(,\s*(?<FS>\d+)\s*pt[^;]*?))?);(?<COLOR>.*?);)+",
                         RegexOptions.Singleline);
 
             string curText, curFontString, curColor;
@@ -666,7 +666,7 @@ namespace DradeVia
 
                             // A positive cancel border makes Escape click this button. When
                             // several lines set either border, the last one wins.
-                            int cancelButtonBorderSize = Int32.Parse(mp.cancelButtonBorderSizeValue);
+                            Int32.TryParse(mp.cancelButtonBorderSizeValue, out int cancelButtonBorderSize);
 
                             if (cancelButtonBorderSize > 0)
                             {
@@ -747,11 +747,11 @@ namespace DradeVia
                 }   // END - if (buttonCount == 1)
                 else
                 {
-                    for (int i = 0; i < attrBtn1.Length; i++)
+                    for (int i = 0; i < Math.Min(attrBtn1.Length, arr.Length); i++)
                     {
                         if (arr[i] == "")
                         { arr[i] = attrBtn1[i]; }
-                    }   // END - for (int i = 0; i < attrBtn1.Length; i++)
+                    }   // END - for (int i = 0; i < Math.Min(attrBtn1.Length, arr.Length); i++)
                 }   // END - else from if (buttonCount == 1)
 
                 mp.fgColorName = arr[0];
@@ -884,7 +884,10 @@ namespace DradeVia
                 90, 90
             );
             graphicsPath.CloseFigure();
+            Region oldRegion = ((Button)buttonObj).Region;
             ((Button)buttonObj).Region = new Region(graphicsPath);
+            oldRegion?.Dispose();
+            graphicsPath.Dispose();
         }	// END - buttonBorderRadius
 
         //=========================================================================

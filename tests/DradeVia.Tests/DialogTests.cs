@@ -52,6 +52,16 @@ namespace DradeVia.Tests {
             Assert.Equal("\u0001ESC", Drive(menu => Key(menu, Keys.Escape, '\x1b'), () => w.InputBox("TEST", "Your name?", "Input", "OK")));
         }
 
+        [Fact]
+        public void EachPromptSegmentAndButtonLineIsShown() {
+            using (var menu = new OptionMenu(30, 30, prompt: "Hi ~;red;there~Arial, 14pt;blue;", autoScale: false)) {
+                Assert.Equal("Hi there", menu.prtb.Text.TrimEnd());
+                // A later line gives only its caption and foreground and takes the rest from the first.
+                menu.AddButtons(OptionMenu.SetButton("A", "white", "green", 25, 95, 0, 0, "Arial, 12pt") + "B~red\r\n");
+                Assert.Equal(new[] { "&1 - A", "&2 - B" }, Buttons(menu).Select(b => b.Text).ToArray());
+            }
+        }
+
         private (string, int) MsgBox(Action<OptionMenu> user) {
             int number = 0;
             string answer = Drive(user, () => w.MsgBox("TEST", "Pick one", "Menu", 1, 0, 2, ref number, true, "A|B|C"));
