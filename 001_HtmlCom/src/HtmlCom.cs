@@ -188,7 +188,7 @@ namespace HtmlCom
 		/// WHITESPACEALL names, but none of its letters or digits.
 		/// </summary>
 		private static readonly char[] cWHITESPACE3 = (" \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
-		private static readonly char[] cWHITESPACEALL = ("*&#;_-" + " \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP + STARTEMPHASIS + ENDEMPHASIS).ToCharArray();
+		private static readonly char[] cWHITESPACEALL = cWHITESPACE3.Concat<char>("*&#;_-").ToArray<char>();
 		private static readonly char[] cSPACES = ("¸™" + WHITESPACE).ToCharArray();
 		private static readonly char[] cSPACES2 = ";¡£¬//\\ ⎪问⋄☺©?=°℃﹖？！".ToCharArray();
 		internal static readonly string pSPACESp = "(" + ALLSPACES2 + "™¸)+";
