@@ -37,28 +37,28 @@ namespace DradeVia {
         /// One hidden RichTextBox is shared by every call and used for measuring, so calls must not
         /// overlap.
         /// </summary>
-        private static RichTextBox rtb2 = new RichTextBox();
+        private static RichTextBox measureBox = new RichTextBox();
 
         static public void SetOptimalFontSize(System.Windows.Forms.Button btn, float btnFontAdjustment=0.75f) {
-            rtb2.Size = btn.Size;
-            rtb2.Text = btn.Text;
-            SetOptimalFontSize(rtb2);
+            measureBox.Size = btn.Size;
+            measureBox.Text = btn.Text;
+            SetOptimalFontSize(measureBox);
             // The measured size is scaled down for buttons; with the default 0.75, a fitted size
             // of 20 becomes 15.
-            btn.Font = new System.Drawing.Font(btn.Font.FontFamily, rtb2.SelectionFont.Size * btnFontAdjustment, btn.Font.Style);
+            btn.Font = new System.Drawing.Font(btn.Font.FontFamily, measureBox.SelectionFont.Size * btnFontAdjustment, btn.Font.Style);
         }
 
         static public void SetOptimalFontSize(System.Windows.Forms.TextBox tb) {
-            rtb2.Size = tb.Size;
-            rtb2.Text = tb.Text;
+            measureBox.Size = tb.Size;
+            measureBox.Text = tb.Text;
 
             // An empty box is measured with a sample string instead, so it still gets a usable
             // font size.
-            if (rtb2.Text == "") {
-                rtb2.Text = "abcdefghijklmnopqrstuvwxyz0123456789";
+            if (measureBox.Text == "") {
+                measureBox.Text = "abcdefghijklmnopqrstuvwxyz0123456789";
             }
-            SetOptimalFontSize(rtb2);
-            tb.Font = new System.Drawing.Font(tb.Font.FontFamily, rtb2.SelectionFont.Size, tb.Font.Style);
+            SetOptimalFontSize(measureBox);
+            tb.Font = new System.Drawing.Font(tb.Font.FontFamily, measureBox.SelectionFont.Size, tb.Font.Style);
         }
 
         /// <summary>

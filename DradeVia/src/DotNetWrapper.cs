@@ -82,7 +82,7 @@ namespace DradeVia {
                             group = m.Groups[j];
                             // groupNames is indexed by group number, so names follow the regex's
                             // own order, with numbered groups before named ones.
-                            groups += delimiter.ToString() + groupNames[j] + ":" + group.Value;
+                            groups += delimiter + groupNames[j] + ":" + group.Value;
 
                         }
                         oa[2, i] = groups;
@@ -196,7 +196,7 @@ namespace DradeVia {
             return s.Replace(@"\(", esc_lp).Replace("(?:", "(").Replace("(", "(?:").Replace(esc_lp, @"\(").Replace("?:?", "?");
         }
 
-        public string Replace(string s, string pat, string replacement, bool ignoreCase, bool ignorePatternWhiteSpace, bool multiLine, bool singleLine, int count= 2147483647, int startat = 0) {
+        public string Replace(string s, string pat, string replacement, bool ignoreCase, bool ignorePatternWhiteSpace, bool multiLine, bool singleLine, int count = int.MaxValue, int startat = 0) {
             RegexOptions ro = (ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None)
                 | (ignorePatternWhiteSpace ? RegexOptions.IgnorePatternWhitespace : RegexOptions.None)
                 | (multiLine ? RegexOptions.Multiline : RegexOptions.None)
@@ -236,7 +236,7 @@ namespace DradeVia {
         }
 
         public void AddScheme(string name, int widthPC, int heightPC, int promptHeightPC, string promptFont, string promptForegroundColor, string promptBackgroundColor, string btnFont, string padAttributes, string buttonColors) {
-            Scheme.AddScheme2(name, widthPC, heightPC, promptHeightPC, promptFont, promptForegroundColor, promptBackgroundColor, btnFont, padAttributes, buttonColors);
+            Scheme.AddSchemeFromColorString(name, widthPC, heightPC, promptHeightPC, promptFont, promptForegroundColor, promptBackgroundColor, btnFont, padAttributes, buttonColors);
         }
 
         public string GetSchemeAsString(string name) {

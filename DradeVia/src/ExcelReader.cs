@@ -57,7 +57,7 @@ namespace DradeVia {
                 bool blank = true;
                 for (int i = 0; i < table.Columns.Count; i++) {
                     // A cell counts as blank only if it is DBNull.
-                    if (!((dr[i].GetType().Name == "DBNull") && (dr[i].ToString() == ""))) {
+                    if (!((dr[i] is DBNull) && (dr[i].ToString() == ""))) {
                         blank = false;
                         break;
                     }

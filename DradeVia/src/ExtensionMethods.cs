@@ -78,8 +78,8 @@ namespace DradeVia {
             // Escapes ] and ^ so the characters are used inside a character class as literals. A
             // backslash or '-' in chars still has its regex meaning.
             chars = chars.Replace(@"]", @"\]").Replace(@"^", @"\^");
-            string namedGroup = "[" + chars + "]";
-            return Regex.Replace(s, namedGroup, "");
+            string charClass = "[" + chars + "]";
+            return Regex.Replace(s, charClass, "");
         }
 
         [Conditional(@"DEBUG")]

@@ -8,7 +8,6 @@ namespace DradeVia {
         public static string MsgBox(string scheme, string prompt, string caption, int acceptButtonIndex, int cancelButtonIndex, int scrollbars, ref int number, bool autoScale, params string[] btnText) {
             try {
                 var schemeData = Scheme.GetScheme(scheme);
-                string OriginalScheme = Scheme.GetSchemeAsString(scheme);
 
                 OptionMenu optionMenu = new OptionMenu(schemeData.widthPC, schemeData.heightPC, schemeData.promptHeightPC, schemeData.promptFont, schemeData.promptForegroundColor, schemeData.promptBackgroundColor, prompt, caption, schemeData.padAttributes, autoScale);
 
@@ -31,8 +30,8 @@ namespace DradeVia {
 
                 string buttons = "";
                 int index;
-                int colorFlag = 0;
-                int cancelcolorFlag = 0;
+                int acceptBorderSize = 0;
+                int cancelBorderSize = 0;
                 for (int i = 0; i <= lastIndex; i++) {
                     // When there are more buttons than colours, the extra buttons reuse the last
                     // colour.
@@ -46,16 +45,16 @@ namespace DradeVia {
                     string textColor = parts[0]; //"Foreground:Black;" 
                     string backgroundColor = parts[1];   //"Background:Yellow"
                     if (i + 1 == acceptButtonIndex) {
-                        colorFlag = ACCEPTCANCELBUTTONSIZE;
+                        acceptBorderSize = ACCEPTCANCELBUTTONSIZE;
                     } else {
-                        colorFlag = 0;
+                        acceptBorderSize = 0;
                     }
                     if (i + 1 == cancelButtonIndex) {
-                        cancelcolorFlag = ACCEPTCANCELBUTTONSIZE;
+                        cancelBorderSize = ACCEPTCANCELBUTTONSIZE;
                     } else {
-                        cancelcolorFlag = 0;
+                        cancelBorderSize = 0;
                     }
-                    buttons += OptionMenu.SetButton(btnText[i], textColor, backgroundColor, w, h, colorFlag, cancelcolorFlag, schemeData.btnFont);
+                    buttons += OptionMenu.SetButton(btnText[i], textColor, backgroundColor, w, h, acceptBorderSize, cancelBorderSize, schemeData.btnFont);
                 }
                 return ShowMenu(optionMenu, buttons, out number);
             } catch (Exception) {

@@ -293,14 +293,14 @@ namespace DradeVia
             string color = arr[0];
             string bType = arr[1];
             string bWidth = arr[2];
-            string qColor = arr[3];
-            string qWidth = arr[4];
+            string lineColor = arr[3];
+            string lineWidth = arr[4];
 
             prtb.BorderColor = NetColors.GetNetColorFromNameOrHexRGBString(color);
             prtb.BorderStyle = (BorderStyle)Enum.Parse(typeof(BorderStyle), bType);
             prtb.BorderWidth = ParseInt(bWidth, 8);
-            prtb.FixedSingleLineColor = NetColors.GetNetColorFromNameOrHexRGBString(qColor);
-            prtb.FixedSingleLineWidth = ParseInt(qWidth, 4);
+            prtb.FixedSingleLineColor = NetColors.GetNetColorFromNameOrHexRGBString(lineColor);
+            prtb.FixedSingleLineWidth = ParseInt(lineWidth, 4);
         }
 
         //=========================================================================
@@ -422,10 +422,8 @@ namespace DradeVia
 
             prtb.SelectionColor = NetColors.GetNetColorFromNameOrHexRGBString(color);
 
-            FontConverter fc1 = new FontConverter();
-
             try
-            { prtb.SelectionFont = (Font)fc1.ConvertFromString(fontDesc); }
+            { prtb.SelectionFont = (Font)fc.ConvertFromString(fontDesc); }
             catch
             { prtb.SelectionFont = new Font("Courier New", 10f); }
         }	// END - AppendText
@@ -469,10 +467,8 @@ namespace DradeVia
         {
             // Each definition ends in CRLF, and AddButtons splits on CRLF, so several SetButton
             // results can be concatenated into one argument.
-            string ret =
+            return
                    $"{text}~{foreground};{background};{buttonWidthPC};{buttonHeightPC};{acceptButtonBorderSize};{cancelButtonBorderSize};{font}\r\n";
-
-            return ret;
         }	// END - SetButton
 
         //=========================================================================
@@ -569,8 +565,8 @@ namespace DradeVia
                             buttonWidthPC = (float.Parse(mp.btnWidthPC) / 100.0f);
                             float buttonHeightPC = (float.Parse(mp.btnHeightPC) / 100.0f);
 
-                            btn.Width = (int)(this.ClientSize.Width * (float)buttonWidthPC);
-                            btn.Height = (int)(flp.Height * (float)buttonHeightPC);
+                            btn.Width = (int)(this.ClientSize.Width * buttonWidthPC);
+                            btn.Height = (int)(flp.Height * buttonHeightPC);
                         }	// END - try
                         catch (Exception)
                         { continue; }	// END - catch

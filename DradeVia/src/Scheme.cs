@@ -60,7 +60,7 @@ namespace DradeVia
             Schemes.Add(name, new SchemeData(widthPC, heightPC, promptHeightPC, promptFont, promptForegroundColor, promptBackgroundColor, btnFont, padAttributes, buttonColors));
         }
 
-        public static void AddScheme2(string name, int widthPC, int heightPC, int promptHeightPC, string promptFont, string promptForegroundColor, string promptBackgroundColor, string btnFont, string padAttributes, string buttonColors)
+        public static void AddSchemeFromColorString(string name, int widthPC, int heightPC, int promptHeightPC, string promptFont, string promptForegroundColor, string promptBackgroundColor, string btnFont, string padAttributes, string buttonColors)
         {
             // The user's colours come first and the five default pairs are appended after them, so
             // short lists still have enough entries. For example "red;black" becomes
@@ -81,8 +81,8 @@ namespace DradeVia
         }
         /// <summary>
         /// Output is tab-separated in constructor order, with button colours joined by "|",
-        /// matching the string form that AddScheme2 takes. The name written is the one requested,
-        /// even when "DEFAULT" was used.
+        /// matching the string form that AddSchemeFromColorString takes. The name written is the one
+        /// requested, even when "DEFAULT" was used.
         /// </summary>
         public static string GetSchemeAsString(string name)
         {
