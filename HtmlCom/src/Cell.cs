@@ -11,7 +11,7 @@ namespace HtmlCom
         public static readonly char BlankPlaceHolder1 = Html.BLANKPLACEHOLDER1[0];
         public static readonly char BlankPlaceHolder2 = Html.BLANKPLACEHOLDER2[0];
         public const char ForceCRLF = '\n';
-        public const char ForceSpace = (char)160;
+        public const char ForceSpace = '\u00A0';
 
         /// <summary>
         /// Removes length characters at start and puts insert there; a range past the end of s

@@ -103,7 +103,7 @@ namespace HtmlCom
             text = Regex.Replace(text, " +(?=\n|$)", "").Replace("\n", "\r\n");
             if (addHeader && !isANextPage && title != "")
                 text = HTMLToUnicode.Translate(title, false) + "\r\n\r\n" + text;
-            if (hasHiddenText && !showHiddenText && !dontDisplayShowHiddentTextMsg && popUp != null)
+            if (hasHiddenText && !showHiddenText && !dontDisplayShowHiddenTextMsg && popUp != null)
                 popUp.ShowMessage(HIDDENTEXTMSG);
             return text;
         }

@@ -56,7 +56,7 @@ namespace HtmlCom
 		private static bool debugNotify;
 		private static string hiddenText;
 		private static bool showHiddenText;
-		private static bool dontDisplayShowHiddentTextMsg;
+		private static bool dontDisplayShowHiddenTextMsg;
 		public const int INDENTSIZE = 4;
 		public const int PROCESSED = -2;
 		public const int MAXWAITSECS = 20;
@@ -75,22 +75,22 @@ namespace HtmlCom
 		public static readonly string SINGLECRLF = "‹‹|///XCrLfX///|›››, ‹‹|BLOCK|///XCrLfX///|›››, ‹‹|A|///XCrLfX///|›››, ‹‹|BLOCK|A|///XCrLfX///|›››, ‹‹|A|BLOCK|///XCrLfX///|›››, ‹‹|NBSP|BLOCK|A|///XCrLfX///|›››";
 		public static readonly string FORCECRLF = "‹‹|BLOCK|A|NBSP|///XCrLfX///|›››";
 		/// <summary>
-		/// Adding "" turns the char 160 (no-break space, U+00A0) into a one-character string.
+		/// The no-break space, U+00A0.
 		/// </summary>
-		internal static readonly string NBSP = (char)160 + "";
+		internal static readonly string NBSP = "\u00A0";
 		private const string LISTBULLETCHAR = "¤";
 		/// <summary>
 		/// INDENTSPACEINDICATOR is "¤|". LISTBULLETCHARNBSP is the same bullet after a no-break
 		/// space, without the bar.
 		/// </summary>
 		public static readonly string INDENTSPACEINDICATOR = LISTBULLETCHAR + "|";
-		private static readonly string INDENTSPACEINDICATORNBSP = NBSP + "" + LISTBULLETCHAR + "|";
-		public static readonly string LISTBULLETCHARNBSP = NBSP + "" + LISTBULLETCHAR;
+		private static readonly string INDENTSPACEINDICATORNBSP = NBSP + LISTBULLETCHAR + "|";
+		public static readonly string LISTBULLETCHARNBSP = NBSP + LISTBULLETCHAR;
 		public static readonly string DOUBLESPACING = "78787™™™78787™™™";
 		public static readonly string NBSPQFORCECRLF = NBSP + "||" + FORCECRLF;
 		public static readonly string NBSPQFORCECRLFZERO = "”” ” ॱॱ ”” ” ॱॱ ”” ” ॱॱʹʹʹ‹‹‹‹‹ ॱॱ ”” ” ॱॱ ”” ” ॱॱ ”” ” ॱॱʹʹʹ";
 		public static readonly string NBSPQFORCECRLFPLUS = "©™¡ ©™¡ ©™¡ ©™¡ ©™¡ ©™«§§ https://docs.microsoft.com/en-us/cpp/error-messages/compiler-errors/compiler-error-c2065?view=vs-2019 ©«™¡";
-		public static readonly string ForceDoubleSpacing = NBSP + "" + FORCECRLF;
+		public static readonly string ForceDoubleSpacing = NBSP + FORCECRLF;
 		public static readonly string FORCEPRESINGLECRLF = "‹‹|///////XCrLfXXX///////|›››";
 		public static readonly string FORCESINGLECRLF = "‹‹|///////XCrLfXXX///////|›››, ‹‹|NBSP|||///////XCrLfXXX///////|›››";
 		public static readonly string BLANKLINECHAR = "Ӏ";
@@ -102,9 +102,9 @@ namespace HtmlCom
 		public static readonly string BLANKLINE = Original(BLANKLINECHAR) + " " + Original(BLANKLINECHAR) + ", " + BLANKLINECHAR + "|" + BLANKLINECHAR + ", " +
 							Original(BLANKLINECHAR) + "|" + Original(BLANKLINECHAR) + ", " + BLANKLINECHAR + "|" + BLANKLINECHAR + ", " +
 							Original(BLANKLINECHAR) + " " + BLANKLINECHAR + ", " + BLANKLINECHAR + " " + Original(BLANKLINECHAR) + ", " +
-							NBSP + "" + BLANKLINECHAR + "|" + BLANKLINECHAR + ", " + BLANKLINECHAR + "|" + NBSP + ", " +
-							NBSP + "" + Original(BLANKLINECHAR) + "|" + Original(BLANKLINECHAR) + ", " + Original(BLANKLINECHAR) + "|" + NBSP + ", " +
-							NBSP + "" + Original(BLANKLINECHAR) + " " + BLANKLINECHAR + ", " + BLANKLINECHAR + " " + NBSP + ", " +
+							NBSP + BLANKLINECHAR + "|" + BLANKLINECHAR + ", " + BLANKLINECHAR + "|" + NBSP + ", " +
+							NBSP + Original(BLANKLINECHAR) + "|" + Original(BLANKLINECHAR) + ", " + Original(BLANKLINECHAR) + "|" + NBSP + ", " +
+							NBSP + Original(BLANKLINECHAR) + " " + BLANKLINECHAR + ", " + BLANKLINECHAR + " " + NBSP + ", " +
 							NBSP + " " + NBSP + ", " + Original(BLANKLINECHAR) + " " + NBSP + ", " + NBSP + " " + Original(BLANKLINECHAR) + ", ";
 		public static readonly string BLANKPLACEHOLDER1 = "®";
 		public static readonly string BLANKPLACEHOLDER2 = "©";
@@ -137,7 +137,7 @@ namespace HtmlCom
 		/// </summary>
 		public static readonly string ANCHORSTART = "‹‹///A" + NOSPLITFLAG + NOBORDERDELIM;
 		public static readonly string ANCHOREND = RIGHTBRACE + NOSPLITFLAG + "///X>>";
-		public static readonly string INTRALINKSPACE = RIGHTBRACE + NOSPLITFLAG + NOSPLITFLAG + NBSP + ESC(INDENTSPACEINDICATOR) + "" + NOSPLITFLAG + NOSPLITFLAG + LEFTBRACE;
+		public static readonly string INTRALINKSPACE = RIGHTBRACE + NOSPLITFLAG + NOSPLITFLAG + NBSP + ESC(INDENTSPACEINDICATOR) + NOSPLITFLAG + NOSPLITFLAG + LEFTBRACE;
 		public static readonly string LISTBLANK = INTRALINKSPACE + NOSPLITFLAG + NOBORDERDELIM + NOSPLITFLAG + INTRALINKSPACE;
 		public static readonly string STARTHIDDENTEXT = "SSHHTTXX";
 		/// <summary>
@@ -166,8 +166,8 @@ namespace HtmlCom
 		private static readonly string pALLCRLFSp2 = "^(" + aCRLFS + ")$";
 		internal static readonly string aALLSPACES = @"[\f\t \v\s\p{Zs}\u3000\u00A0\uFEFF]";
 		internal static readonly string aALLSPACES2 = aALLSPACES + "|";
-		private static readonly string ALLSPACES = aALLSPACES + "";
-		private static readonly string ALLSPACES2 = aALLSPACES2 + "";
+		private static readonly string ALLSPACES = aALLSPACES;
+		private static readonly string ALLSPACES2 = aALLSPACES2;
 		private static readonly string WHITESPACE = @"\t \s\p{Zs}\u3000\u00A0Ɂ£¬♪Ɂ";
 		private static readonly string WHITESPACE2 = "[" + WHITESPACE + "]";
 		private static readonly string WHITESPACE3 = "[" + WHITESPACE + "]+";
@@ -206,7 +206,7 @@ namespace HtmlCom
 		/// literal text CR or LF. When joined to other pattern text, its | splits that whole
 		/// pattern, which is why aXWS2 and pXWSp wrap it in a group.
 		/// </summary>
-		private static readonly string XWS = WHITESPACE3 + "|" + CRLFS_PLUS + "";
+		private static readonly string XWS = WHITESPACE3 + "|" + CRLFS_PLUS;
 		public static readonly char[] cXWS = (" \t\r\n\f\v\u3000Ɂ£¬♪" + NBSP).ToCharArray();
 		private static readonly char[] cCRLFS = "\r\n".ToCharArray();
 		private static readonly string aXWS = XWS + "|";
@@ -217,14 +217,14 @@ namespace HtmlCom
 		private static readonly string aXWS2 = "(" + aXWS + ")+";
 		private static readonly string pXWSp = "(" + aXWS2 + ")";
 		private static readonly string pXWSpq = "(" + pXWSp + "|\")";
-		private static readonly string pXWSp0 = "^" + aXWS2 + "";
-		private static readonly string pXWS2p0 = "^" + pXWSp + "";
+		private static readonly string pXWSp0 = "^" + aXWS2;
+		private static readonly string pXWS2p0 = "^" + pXWSp;
 		private static readonly string pXWSp1 = aXWS2 + "$";
 		private static readonly string pXWS2p1 = pXWSp + "$";
-		private static readonly string pCRLFSp0 = "^" + pCRLFSp + "";
+		private static readonly string pCRLFSp0 = "^" + pCRLFSp;
 		private static readonly string pCRLFS2p0 = "^" + pCRLFSp + "|";
-		private static readonly string pCRLFSp1 = "" + pCRLFSp + "$";
-		private static readonly string pCRLFS2p1 = "" + pCRLFSp + "|";
+		private static readonly string pCRLFSp1 = pCRLFSp + "$";
+		private static readonly string pCRLFS2p1 = pCRLFSp + "|";
 		public static readonly string aCONTROLCHARS = @"[\x00-\x1F]";
 		/// <summary>
 		/// The * allows zero repetitions. An empty input therefore matches, as does one made only
@@ -304,7 +304,7 @@ namespace HtmlCom
 		private const string NOBULLETATTR = "BULLET=NONE";
 		private const string DEFLISTATTR = "BULLET=DEFLIST";
 		private static readonly string ANCHORLINKINDICATOR = "odnatloohcni";
-		private static readonly string ANCHORLINKINDICATOR2 = ANCHORLINKINDICATOR + "" + ANCHORLINKINDICATOR;
+		private static readonly string ANCHORLINKINDICATOR2 = ANCHORLINKINDICATOR + ANCHORLINKINDICATOR;
 		private static readonly string ANCHORLINK =
 				ESC(STARTEMPHASIS + ENDEMPHASIS) + "?";
 		/// <summary>
@@ -457,7 +457,7 @@ namespace HtmlCom
 		internal static Regex rxABal;
 		internal static Regex rxAnyTagBal;
 		internal static Regex rxEmpBal;
-		internal static string balBraces = "" + LEFTBRACE + RIGHTBRACE;
+		internal static string balBraces = LEFTBRACE + RIGHTBRACE;
 		internal static Regex rxDL;
 		internal static Regex rxDL1;
 		internal static Regex rxDL2;
@@ -739,7 +739,7 @@ namespace HtmlCom
 		private static List<string> tableList = new List<string>();
 		private static Regex rxTableStartEnd;
 		private const int SLAUB = 0;
-		private static readonly string Spacing1 = BLANKPLACEHOLDER1 + "" + BLANKPLACEHOLDER2;
+		private static readonly string Spacing1 = BLANKPLACEHOLDER1 + BLANKPLACEHOLDER2;
 		private static Dictionary<int, string> HideUnhideDict = new Dictionary<int, string>();
 		private static Dictionary<string, string> dictTable = new Dictionary<string, string>();
 		/// <summary>

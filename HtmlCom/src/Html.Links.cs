@@ -633,7 +633,7 @@ namespace HtmlCom
             try
             {
                 Uri uriRel = new Uri(BaseUri, sUrl);
-                return uriRel.AbsoluteUri.ToString();
+                return uriRel.AbsoluteUri;
             }
             catch (Exception)
             {
@@ -784,9 +784,8 @@ namespace HtmlCom
                         iframecontent = match.Success;
                     }
                 }
-                string d = "";
                 if (iframecontent)
-                    return d + iframesource + doubleSpacing +  d.Replace("Start", "End");
+                    return iframesource + doubleSpacing;
                 // Later frames with the same URL return just their text without another fetch.
                 badUrlList.Add(url);
                 return "<div class=\"DISPLAY:NONE\">" + DOUBLESPACING + url + "\r\n" + text + DOUBLESPACING + "</div>";

@@ -30,10 +30,8 @@ namespace HtmlCom
 		#region Constructor
 		public Html()
 		{
-			string text = "";
-
 			//And also a parallel queue of recent val's
-			recentText = new RecentText(10, 40, text);
+			recentText = new RecentText(10, 40, "");
 			recentLinks = new RecentText(10, 25, "");
 
 			popUp = new TimedPopUp();
@@ -521,7 +519,7 @@ namespace HtmlCom
 			hasHiddenText = false;
 			// Input bits are 0x1, 0x2, 0x4, 0x8, 0x10, 0x20, 0x40 and 0x80, as read here.
 			showHiddenText = (flags & 0x0002) > 0;
-			dontDisplayShowHiddentTextMsg = (flags & 0x001) > 0;
+			dontDisplayShowHiddenTextMsg = (flags & 0x001) > 0;
 			includeImageMarkers = (flags & 0x4) > 0;
 			includeUnnamedLinks = (flags & 0x8) > 0;
 			ignoreEmphasis = (flags & 0x0010) > 0;
@@ -605,7 +603,7 @@ namespace HtmlCom
 				results = results.Trim(new [] { '\0' });
 				// The UTF-8 writer emits a byte order mark, which survives decoding as U+FEFF and
 				// is removed here.
-				results = results.Replace(Cell.ForceSpace, ' ').Replace('\uFEFF'.ToString(), "");
+				results = results.Replace(Cell.ForceSpace, ' ').Replace("\uFEFF", "");
 			}
 			catch (Exception) {
 			

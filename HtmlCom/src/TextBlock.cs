@@ -105,7 +105,7 @@ namespace HtmlCom
                     emptyTB = tb.List[i].Trim(Cell.BlankPlaceHolder1, Cell.BlankPlaceHolder2, ' ').Length == 0;
                     if (!emptyTB) break;
                 }
-                int lorgest = 0;
+                int largest = 0;
                 for (int i = 0; i < tb.List.Count; i++)
                 {
                     var d = "";
@@ -116,10 +116,10 @@ namespace HtmlCom
                     var r = tb.List[i].PadRight(minWidth);
                     d += r;
                     List[i] += d;
-                    if (d.Length > lorgest) lorgest = d.Length;
+                    if (d.Length > largest) largest = d.Length;
                 }
                 // Width grows by the widest appended piece, separator included.
-                Width += lorgest;
+                Width += largest;
             }
             catch (Exception exc) { Html.ExceptionMsg("TextBlock.AppendColumns", exc); }
             return this;
@@ -232,7 +232,7 @@ namespace HtmlCom
             return this;
         }
 
-        internal string ToString2(bool quoted=false)
+        internal string ToPaddedString(bool quoted=false)
         {
             string q = (quoted) ? "\"" : "";
             if (List.Count == 0) return "";
@@ -249,7 +249,7 @@ namespace HtmlCom
         }
         public override string ToString()
         {
-            var r = ToString2();
+            var r = ToPaddedString();
             if (r == "\r\n") r = "";
             return r;
         }

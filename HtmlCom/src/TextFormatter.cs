@@ -26,7 +26,7 @@ namespace HtmlCom
         /// <summary>
         /// The index is incremented before use, so the first token character is 0x100.
         /// </summary>
-        private const int STARTINDEX = 0b11111111;
+        private const int STARTINDEX = byte.MaxValue;
 
         public static string WrapText(string text, int maxLineLength = 100)
         {
@@ -128,22 +128,22 @@ namespace HtmlCom
                                             .Replace("\r\n", " ")
                                             .Replace("<BR><BR>", "\r\n\r\n")
                                             .Replace("<BR>", " ")
-                                    , EvalHtml)
-                                , maxlen), EvalHtml2).Replace(Environment.NewLine, " <BR>")
+                                    , EvalTagToToken)
+                                , maxlen), EvalTokenToTag).Replace(Environment.NewLine, " <BR>")
                         , ">${A}</A>")
                     , ">${B}</b>")
                 , "</A> ")
             , "</A>${P}");
         }
 
-        private static string EvalHtml(Match m)
+        private static string EvalTagToToken(Match m)
         {
             var txt = m.Value;
             var mark = txt;
 
             // Past 0xFFFF no token is issued and the tag returns unchanged, so wrapping can split
             // it at its spaces.
-            if (index <= 0b11111111_11111111)
+            if (index <= char.MaxValue)
             {
                 mark = marker + ((char)++index).ToString();
                 dictTags.Add(mark, txt);
@@ -153,7 +153,7 @@ namespace HtmlCom
             return " " + mark + " ";
         }
 
-        private static string EvalHtml2(Match m)
+        private static string EvalTokenToTag(Match m)
         {
             return dictTags.TryGetValue(m.Value, out var s) ? s : m.Value;
         }
