@@ -108,7 +108,7 @@ namespace DradeVia {
                 optionMenu.Dispose();
                 // A null Msg (cancelled) gives "\x01ESC", which is told apart from an empty
                 // answer.
-                return (optionMenu.Msg != null) ? optionMenu.Msg : ((char)1).ToString()+"ESC";
+                return (optionMenu.Msg != null) ? optionMenu.Msg : "\u0001ESC";
             } catch (Exception) {
                 throw;
             }

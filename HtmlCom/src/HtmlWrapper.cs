@@ -1,8 +1,7 @@
 namespace HtmlCom
 {
     /// <summary>
-    /// The type of Html's unused field hw; the first commit has no member of it and nothing
-    /// that calls one.
+    /// The type of Html's unused field hw; it has no members, since nothing calls one.
     /// </summary>
     internal class HtmlWrapper
     {
